@@ -114,13 +114,13 @@ namespace WinAppLuncher
             catch
             {
             }
-            if (bitness == "32-bit")
+            if (bitness == "64-bit")
             {
-                bitness = "x86";
+                bitness = "x64";
             }
             else
             {
-                bitness = "x64";
+                bitness = "x86";
             }
             return bitness;
         }

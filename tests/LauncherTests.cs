@@ -55,13 +55,25 @@ namespace WinAppLuncher.Tests
             Assert.Equal("TalvolixMBOXtoOutlookMigration.exe started", Launch(Run));
         }
 
-        [Fact]
-        public void WarnsOfAnEmptyOutlookPathThenStartsThe32BitTool()
+        void RegisterOutlookPath(string path)
         {
             string key = Path.Combine(registry, "LocalMachine/software/microsoft/windows/currentversion/app paths/outlook.exe");
             Directory.CreateDirectory(key);
-            File.WriteAllText(Path.Combine(key, "values.xml"), "<values>\n<value name=\"Path\"\ntype=\"string\"></value>\n</values>");
+            File.WriteAllText(Path.Combine(key, "values.xml"), "<values>\n<value name=\"Path\"\ntype=\"string\">" + path + "</value>\n</values>");
+        }
+
+        [Fact]
+        public void WarnsOfAnEmptyOutlookPathThenStartsThe32BitTool()
+        {
+            RegisterOutlookPath("");
             Assert.Equal("TalvolixMBOXtoOutlookMigration.exe started", Launch(Run, "Migration Tool Support"));
+        }
+
+        [Fact]
+        public void StartsThe32BitToolWhenSigcheckGivesNoMachineType()
+        {
+            RegisterOutlookPath(registry + "/"); // no OUTLOOK.EXE there
+            Assert.Equal("TalvolixMBOXtoOutlookMigration.exe started", Launch(Run));
         }
 
         [Fact]
