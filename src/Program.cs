@@ -15,7 +15,7 @@ namespace WinAppLuncher
         public static extern IntPtr LoadLibrary(string libraryName);
 
         [DllImport("kernel32", EntryPoint = "GetProcAddress", SetLastError = true)]
-        public static extern IntPtr GetProcAddress(IntPtr hwnd, string procedureName);
+        public static extern IntPtr GetProcAddress(IntPtr moduleHandle, string procedureName);
 
         [return: MarshalAs(UnmanagedType.Bool)]
         private delegate bool IsWow64ProcessDelegate([In] IntPtr handle, [Out] out bool isWow64Process);
